@@ -30,6 +30,9 @@ namespace KBpReconBD.Tests
             Assert.Equal(new object[] { "ana" }, user);
             Assert.Equal(1, recon.ProgramLogin(new object[] { "ana", "" }, out _, out string error));
             Assert.Equal("Contraseña vacía", error);
+            recon.Set_Appserver("localhost", "0");
+            Assert.Equal(1, recon.ProgramLogin(new object[] { "ana", "secreto" }, out _, out error));
+            Assert.Contains("net.tcp://localhost:0/", error);
         }
 
         [Fact]

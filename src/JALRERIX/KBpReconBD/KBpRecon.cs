@@ -76,14 +76,9 @@ namespace KBpReconBD
 
                 return lobject;
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
-                InicializaServer();
-                object lobject = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lobject == null)
-                    return DBNull.Value;
-
-                return lobject;
+                throw new COMException(err.GetType().FullName + Message);
             }
             catch (Exception err)
             {
@@ -290,13 +285,13 @@ namespace KBpReconBD
             {
                 p_data_out = 0;
                 p_txtError = err.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException err)
             {
                 p_data_out = 0;
                 p_txtError = err.Message;
-                return 0;
+                return 1;
             }
             catch (Exception err)
             {
@@ -492,14 +487,9 @@ namespace KBpReconBD
                 pDataOUT = pDataOUT2;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException err)
             {
-                InicializaServer();
-                object[] pDataIN2 = (object[])pDataIN;
-                object[] pDataOUT2;
-                int result = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return result;
+                throw new COMException(err.GetType().FullName + "  " + Message);
             }
             catch (Exception err)
             {
