@@ -11,7 +11,7 @@ namespace KBpReconBD
     [Guid("CB7A22A2-A1CD-4DED-896A-5899EDCB973F")]
     public interface IKBpRecon
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);
@@ -40,13 +40,13 @@ namespace KBpReconBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KBpRecon() { }      
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
 
@@ -497,11 +497,11 @@ namespace KBpReconBD
             }
         } 
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IKBpReconWCF>(valueA,valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<ServiceReference.IKBpReconWCF>(host,port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
