@@ -95,7 +95,7 @@ namespace KBpReconBD
                 Params = "";
 
             object[] lParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 lParams = (object[])Params;
             else
             {
@@ -271,9 +271,8 @@ namespace KBpReconBD
             try
             {
                 g_data_in = p_data_in;
-                object[] p_data_in2 = (object[])p_data_in;
                 object[] p_data_out2;
-                int p = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+                int p = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                 p_data_out = p_data_out2;
                 return p;
             }
@@ -387,11 +386,10 @@ namespace KBpReconBD
         {
             try
             {
-                object []pArrPrograma2=(object[])pArrPrograma;
                 object[] pDataOUT2;
 
 
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 
                 pDataOUT=pDataOUT2;
             }
@@ -417,9 +415,7 @@ namespace KBpReconBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                int pi =  com.GenerarRMT(pDataIN2);
-                return pi;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException err)
             {
@@ -443,8 +439,7 @@ namespace KBpReconBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN2);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException err)
             {
@@ -468,9 +463,8 @@ namespace KBpReconBD
         {
             try
             {
-                object[] pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int result = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return result;
             }
@@ -481,9 +475,8 @@ namespace KBpReconBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIN2 = (object[])pDataIN;
                 object[] pDataOUT2;
-                int result = com.EjecutarSQL(pDataIN2, out pDataOUT2, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return result;
             }
