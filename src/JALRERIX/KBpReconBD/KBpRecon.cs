@@ -272,9 +272,9 @@ namespace KBpReconBD
             {
                 g_data_in = p_data_in;
                 object[] p_data_out2;
-                int p = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                 p_data_out = p_data_out2;
-                return p;
+                return result;
             }
             catch (FaultException err)
             {
